@@ -5,6 +5,7 @@ using System.Text;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using CARSIMCONNECT;
 using CarSim;
@@ -135,7 +136,9 @@ namespace CARSIMCONNECT
 
                 pStep1.Start();
                 pStep1.StandardInput.WriteLine("CarSim.exe /RegServer");
-                String sTmp = "CarSim.exe /Automation -p " + EscapeForCmd(sPathData);
+                // quote the path for CarSim (its trailing backslashes doubled, so that they don't escape the quote);
+                // the quotes are escaped too, so that cmd still reads the carets
+                String sTmp = "CarSim.exe /Automation -p ^\"" + EscapeForCmd(Regex.Replace(sPathData, @"\\+$", "$0$0")) + "^\"";
                 pStep1.StandardInput.WriteLine(sTmp);
                 pStep1.StandardInput.WriteLine("exit");
                 pStep1.StandardInput.Flush();
@@ -170,6 +173,7 @@ namespace CARSIMCONNECT
                             {
                                 Console.WriteLine("GetObject still failing.  Process ended.");
                                 Activator.CreateInstance(Type.GetTypeFromProgID("CarSim.Application"));
+                                bGetObject = false;
                             }
                         }
                         else
@@ -202,6 +206,7 @@ namespace CARSIMCONNECT
                     catch (Exception e)
                     {
                         PrintMessage("Can't Unminimize CarSim Instance!", true);
+                        Thread.Sleep(500);
                     };
 
                 }

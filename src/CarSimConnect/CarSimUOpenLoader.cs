@@ -243,7 +243,7 @@ namespace CARSIMCONNECT
             lPorts = GetPorts();
             if (!lPorts.Contains(PortName))
                 return false;
-            return RemoveFirstLine(PortName);
+            return RemoveLine(lMiscYellow.First(line => line.Split()[0] == PortName));
         }
         // Get the miscyellow section from .ChannelsPath
         public override List<string> GetMiscYellow(string sIDMiscYellow)

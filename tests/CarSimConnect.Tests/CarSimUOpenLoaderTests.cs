@@ -63,6 +63,9 @@ namespace CARSIMCONNECT.Tests
                 "IMP_THROTTLE Add 0.0 ! 0", "#ENDMYellow", "END" }, File.ReadAllLines(sChannels));
             Assert.Equal(new[] { "IMP_STEER_SW", "IMP_THROTTLE" }, cChannels.GetPorts());
 
+            Assert.True(cChannels.AddPort("STEER"));
+            Assert.True(cChannels.RemovePort("STEER"));
+            Assert.Equal(new[] { "IMP_STEER_SW", "IMP_THROTTLE" }, cChannels.GetPorts());
             Assert.True(cChannels.RemovePort("STEER_SW"));
             Assert.False(cChannels.RemovePort("IMP_STEER_SW"));
             Assert.Equal(new[] { "IMP_THROTTLE" }, cChannels.GetPorts());
