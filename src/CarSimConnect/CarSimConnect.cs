@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
-using CARSIMCONNECT;
 using CarSim;
 namespace CARSIMCONNECT
 {
@@ -74,10 +73,9 @@ namespace CARSIMCONNECT
             bool bTimeOut = false;
             short iTimeOut = 0;
             bool bHelp = false;
-            string sInstallPath = @"C:\\Program Files (x86)\\CarSim822_Prog";
+            string sInstallPath = @"C:\Program Files (x86)\CarSim822_Prog";
             string sPathData = @"F:\Work\CarSim822_Data2";
 
-            iTimeOut = 0;
             string[] aStrings = Environment.GetCommandLineArgs();
 
             if (aStrings.Length > 4 && aStrings.Length < 11)
@@ -125,7 +123,7 @@ namespace CARSIMCONNECT
                 Console.ReadKey();
                 return;
             }
-            using (System.Diagnostics.Process pStep1 = new System.Diagnostics.Process())
+            using (Process pStep1 = new Process())
             {
                 pStep1.StartInfo.FileName = "cmd.exe";
                 pStep1.StartInfo.UseShellExecute = false;
@@ -138,11 +136,9 @@ namespace CARSIMCONNECT
                 pStep1.StandardInput.WriteLine("CarSim.exe /RegServer");
                 // quote the path for CarSim (its trailing backslashes doubled, so that they don't escape the quote);
                 // the quotes are escaped too, so that cmd still reads the carets
-                String sTmp = "CarSim.exe /Automation -p ^\"" + EscapeForCmd(Regex.Replace(sPathData, @"\\+$", "$0$0")) + "^\"";
-                pStep1.StandardInput.WriteLine(sTmp);
+                pStep1.StandardInput.WriteLine("CarSim.exe /Automation -p ^\"" + EscapeForCmd(Regex.Replace(sPathData, @"\\+$", "$0$0")) + "^\"");
                 pStep1.StandardInput.WriteLine("exit");
                 pStep1.StandardInput.Flush();
-                int pid = (pStep1.Id);
                 pStep1.WaitForExit();
 
 
@@ -203,11 +199,11 @@ namespace CARSIMCONNECT
                         cCarSimApp.Unminimize();
                         InitOK = true;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         PrintMessage("Can't Unminimize CarSim Instance!", true);
                         Thread.Sleep(500);
-                    };
+                    }
 
                 }
 
@@ -237,9 +233,9 @@ namespace CARSIMCONNECT
                     Thread.Sleep(iTimeOut);
                     try
                     {
-                        object o = Marshal.GetActiveObject("CarSim.Application");
+                        Marshal.GetActiveObject("CarSim.Application");
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         PrintMessage("CarSim has been closed!", bPrint);
                         break;
