@@ -159,7 +159,7 @@ namespace CARSIMCONNECT
         // insert in an existing MiscYellow 
         public abstract bool InsertMiscYellow(string sPortName);
 
-        // get a the list of variables 
+        // get the list of variables 
         public abstract List<string> GetVariables();
 
         // get the list of ports 
@@ -248,9 +248,9 @@ namespace CARSIMCONNECT
         // Get the miscyellow section from .ChannelsPath
         public override List<string> GetMiscYellow(string sIDMiscYellow)
         {
-            List<string> sReturn = new List<string>();
+            List<string> lReturn = new List<string>();
             if (SSolverVariablesPathFileName == null || SChannelsPathFileName == null)
-                return sReturn;
+                return lReturn;
             using (StreamReader sReading = new StreamReader(SChannelsPathFileName))
             {
                 string svariable;
@@ -263,14 +263,14 @@ namespace CARSIMCONNECT
                         svariable = sReading.ReadLine();
                         while (!svariable.Contains("#ENDMYellow"))
                         {
-                            sReturn.Add(svariable);
+                            lReturn.Add(svariable);
                             svariable = sReading.ReadLine();
                         }
-                        return sReturn;
+                        return lReturn;
                     }
                 }
             }
-            return sReturn;
+            return lReturn;
         }
         // create a new MiscYellow
         public override bool CreateMiscYellow(string sIDMiscYellow)
@@ -365,9 +365,9 @@ namespace CARSIMCONNECT
         // Get the miscyellow section from .ChannelsPath
         public override List<string> GetMiscYellow(string sIDMiscYellow)
         {
-            List<string> sReturn = new List<string>();
+            List<string> lReturn = new List<string>();
             if (SSolverVariablesPathFileName == null || SChannelsPathFileName == null)
-                return sReturn;
+                return lReturn;
             using (StreamReader sReading = new StreamReader(SChannelsPathFileName))
             {
                 string svariable;
@@ -380,14 +380,14 @@ namespace CARSIMCONNECT
                         svariable = sReading.ReadLine();
                         while (!svariable.Contains("#ENDMYellow"))
                         {
-                            sReturn.Add(svariable);
+                            lReturn.Add(svariable);
                             svariable = sReading.ReadLine();
                         }
-                        return sReturn;
+                        return lReturn;
                     }
                 }
             }
-            return sReturn;
+            return lReturn;
         }
         // create a new MiscYellow
         public override bool CreateMiscYellow(string sIDMiscYellow)
